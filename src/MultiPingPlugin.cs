@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Net.NetworkInformation;
 using Sysavik.NetViewer.Plugins.API;
 
 namespace Sysavik.NetViewer.Plugins.ICMP

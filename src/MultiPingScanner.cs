@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Text;
 using System.Net;
 using System.Net.Sockets;
@@ -128,7 +127,7 @@ namespace Sysavik.NetViewer.Plugins.ICMP
                 {
                     ping.Dispose();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     // Ignore exceptions.
                 }
