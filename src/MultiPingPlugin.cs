@@ -50,8 +50,7 @@ namespace Sysavik.NetViewer.Plugins.ICMP
             ScannerOptions options, ScanCompletedCallback callback, object userObject)
         {
             // Options always come from LoadOptions above, so the cast holds.
-            MultiPingOptions pingOptions = (MultiPingOptions)options;
-            return new MultiPingScanner(address, pingOptions, callback, userObject);
+            return new MultiPingScanner(address, (MultiPingOptions)options, callback, userObject);
         }
 
         public override IEnumerable<IPluginEditor> GetEditors()
